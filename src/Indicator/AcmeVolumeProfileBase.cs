@@ -683,7 +683,7 @@ namespace NinjaTrader.Indicator
 									graphics.FillPolygon(solidBrush, points, FillMode.Winding);								
 								}
 							}
-							else if (this.fillStyle == AVPFillStyle.Outline)
+							else if (this.fillStyle == AVPFillStyle.Hollow)
 							{
 								float physicalX = this.direction == AVPDirection.Left ? endX : startX;
 								float physicalFillX = this.direction == AVPDirection.Left ? xAreaWidth : (startX + xFillWidth);
@@ -773,7 +773,7 @@ namespace NinjaTrader.Indicator
 								solidBrush.Color = AcmeColor.Create(minOpacity + (opacityRange * pow), solidColor);
 								graphics.FillRectangle(solidBrush, xAreaWidth, levelTopY, xFillWidth, levelHeight);
 							}
-							else if (this.fillStyle == AVPFillStyle.Outline)
+							else if (this.fillStyle == AVPFillStyle.Hollow)
 							{
 								Color lineColor = Color.Empty;
 								if (level != profile.VPOC)
@@ -861,7 +861,7 @@ namespace NinjaTrader.Indicator
 					}
 
 					// finish out the profile
-					if (this.fillStyle == AVPFillStyle.Outline)
+					if (this.fillStyle == AVPFillStyle.Hollow)
 					{
 						if (this.visualStyle == AVPVisualStyle.Modern)
 						{
@@ -1000,9 +1000,9 @@ namespace NinjaTrader.Indicator
 
 		protected long lastVolume = 0L;
 		protected AVProfile current;
-		protected AVPDataType dataType = AVPDataType.HistoricalOnly;
+		protected AVPDataType dataType = AVPDataType.Minute;
 		protected AVPPrintType lastPrintType = AVPPrintType.InRange;
-		protected AVPLabelDirection labelDirection = AVPLabelDirection.Auto;
+		protected AVPLabelDirection labelDirection = AVPLabelDirection.Profile;
 		protected AVPLevelPriceStyle levelPriceStyle = AVPLevelPriceStyle.All;
 		protected AVPVolumeAtPrice volumeAtPriceStyle = AVPVolumeAtPrice.Centered;        
         protected DashStyle lineStyle = DashStyle.Dash;
@@ -1110,11 +1110,11 @@ namespace NinjaTrader.Indicator
 			if (BarsInProgress == 1)
 			{
 				if (this.Historical && current != null) {
-					if (dataType == AVPDataType.HistoricalOnly) {
+					if (dataType == AVPDataType.Minute) {
 						current.AddBar(Times[1][0], Opens[1][0], Highs[1][0], Lows[1][0], Closes[1][0], Volumes[1][0]);
 					}
 				} else if (!this.Historical && current != null) {
-					if (dataType == AVPDataType.HistoricalOnly) {
+					if (dataType == AVPDataType.Minute) {
 						if (FirstTickOfBar)
 							lastVolume = 0L;
 						
@@ -1209,7 +1209,7 @@ namespace NinjaTrader.Indicator
 			levelBrush.Color = color;
 
 			AVPDirection dir = AVPDirection.Right;
-			if (labelDirection == AVPLabelDirection.Auto)
+			if (labelDirection == AVPLabelDirection.Profile)
 				dir = direction == AVPDirection.Left ? AVPDirection.Right : AVPDirection.Left;
 			else if (labelDirection == AVPLabelDirection.Right)
 				dir = AVPDirection.Right;

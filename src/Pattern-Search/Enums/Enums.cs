@@ -45,6 +45,7 @@
 		}
 		public enum AVPVolumeAtPrice {
 			None,
+			Centered,
 		}
 		public enum AVPivotStyle {
 			None,
