@@ -1,4 +1,5 @@
-// Stand-in for NinjaTrader 7 (NinjaTrader.Indicator): the indicator members the project's files call.
+// Stand-in for NinjaTrader 7 (NinjaTrader.Indicator): the indicator members the project's files call,
+// and Host, which does the platform's part of running an indicator on a chart.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -21,7 +22,80 @@ namespace NinjaTrader.Indicator
 			Values = new List<DataSeries>();
 		}
 
-		#region Log
+		#region Host
+
+		/// <summary>
+		/// Runs the indicator on a chart of the instrument's bars as the platform does: Initialize, OnStartUp,
+		/// OnBarUpdate for each bar of every series in time order, Plot onto a bitmap of the chart, OnTermination.
+		/// An exception is logged with the method's name and ends the run. Returns the chart when Plot ran, else null.
+		/// </summary>
+		public Bitmap Host(Instrument instrument, Bars bars, ChartControl chart)
+		{
+			Instrument = instrument;
+			ChartControl = chart;
+			chart.Bars = bars;
+			BarsArray.Add(bars);
+			bool running = Call("Initialize", Initialize);
+
+			Times = BarsArray.Select(b => new BarsSeries<DateTime>(b, b.GetTime)).ToArray();
+			Opens = BarsArray.Select(b => new BarsSeries<double>(b, b.GetOpen)).ToArray();
+			Highs = BarsArray.Select(b => new BarsSeries<double>(b, b.GetHigh)).ToArray();
+			Lows = BarsArray.Select(b => new BarsSeries<double>(b, b.GetLow)).ToArray();
+			Closes = BarsArray.Select(b => new BarsSeries<double>(b, b.GetClose)).ToArray();
+			Volumes = BarsArray.Select(b => new BarsSeries<double>(b, b.GetVolume)).ToArray();
+			Historical = true;
+			FirstTickOfBar = true;
+			running = running && Call("OnStartUp", OnStartUp);
+
+			int[] next = new int[BarsArray.Count];
+			while (running)
+			{
+				int series = -1;
+				for (int s = 0; s < BarsArray.Count; s++)
+					if (next[s] < BarsArray[s].Count && (series < 0 || BarsArray[s].GetTime(next[s]) < BarsArray[series].GetTime(next[series])))
+						series = s;
+				if (series < 0)
+					break;
+				BarsInProgress = series;
+				BarsArray[series].CurrentBar = next[series]++;
+				running = Call("OnBarUpdate", OnBarUpdate);
+			}
+			BarsInProgress = 0;
+
+			Bitmap bitmap = null;
+			if (running)
+			{
+				chart.LastBarPainted = bars.Count - 1;
+				chart.FirstBarPainted = Math.Max(0, chart.LastBarPainted - (chart.Bounds.Width - chart.BarMarginRight) / chart.BarSpace);
+				IEnumerable<int> painted = Enumerable.Range(chart.FirstBarPainted, chart.LastBarPainted - chart.FirstBarPainted + 1);
+				chart.MinValue = painted.Min(i => bars.GetLow(i));
+				chart.MaxValue = painted.Max(i => bars.GetHigh(i));
+
+				bitmap = new Bitmap(chart.Bounds.Right, chart.Bounds.Bottom);
+				using (Graphics graphics = Graphics.FromImage(bitmap))
+				{
+					graphics.Clear(chart.BackColor);
+					running = Call("Plot", () => Plot(graphics, chart.Bounds, chart.MinValue, chart.MaxValue));
+				}
+			}
+			Call("OnTermination", OnTermination);
+			return running ? bitmap : null;
+		}
+
+		private bool Call(string method, Action action)
+		{
+			try
+			{
+				action();
+				return true;
+			}
+			catch (Exception ex)
+			{
+				Log(String.Format("Error on calling '{0}' method for indicator '{1}': {2}: {3}",
+					method, GetType().Name, ex.GetType().Name, ex.Message), LogLevel.Error);
+				return false;
+			}
+		}
 
 		/// <summary>
 		/// The log lines, each as its level and message.
