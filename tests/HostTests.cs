@@ -15,7 +15,7 @@ namespace Tests
 		{
 			Bars bars = new Bars(new Period(PeriodType.Minute, 1), new Session("ETH", new TimeSpan(17, 0, 0), new TimeSpan(16, 0, 0)));
 			for (int minute = 1; minute <= 3; minute++)
-				bars.Add(ProfileTests.Start.AddMinutes(minute), 100, 100.5, 99.75, 100.25, 500);
+				bars.Add(BehindTheCheck.Start.AddMinutes(minute), 100, 100.5, 99.75, 100.25, 500);
 			Instrument instrument = new Instrument("ES 03-27", new MasterInstrument(0.25, new Session("RTH", new TimeSpan(8, 30, 0), new TimeSpan(15, 15, 0))));
 			AcmeVolumeProfile indicator = new AcmeVolumeProfile();
 
