@@ -51,6 +51,12 @@ namespace Tests
 			Assert.Equal(100.5, profile.VPOC.Price);
 			Assert.Equal(700, profile.TotalVolume);
 			Assert.Equal(100.5, profile.Last);
+
+			// a tick size that floating point cannot hold: 0.3 / 0.1 is below 3
+			AVProfile tenths = new AVProfile(0, Start, Start.AddHours(7), double.Epsilon, String.Empty, 1, 68.2, null);
+			tenths.Initialize(new MasterInstrument(0.1, null), true, 60, 100, double.Epsilon);
+			tenths.AddBar(Start.AddMinutes(1), 100, 100.3, 100, 100.3, 400);
+			Assert.Equal(400, tenths.TotalVolume);
 		}
 
 		[Fact]
@@ -150,6 +156,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CrossesAPriceGapToTheNextLevel()
+		{
+			AVProfile profile = Printed(NewProfile(true), At(100, 100), At(101, 90));
+			profile.SetValueArea();
+
+			Assert.True(profile.IsVASet);
+			Assert.Equal(new[] { 101d, 100 }, new[] { profile.VAHigh, profile.VALow });
+		}
+
+		[Fact]
 		public void NoneWithoutPrints()
 		{
 			AVProfile profile = NewProfile(true);
@@ -168,7 +184,8 @@ namespace Tests
 			first.AddPrint(101, 101, 101, 101, 200, Start.AddMinutes(5));
 
 			SessionAverages averages = CalculateAverages(new List<AVProfile> { first, NewProfile(true) }, 1, 21);
-			Assert.Equal(new[] { 3d, 1, 500 }, new[] { averages.SessionRange, averages.IBRange, averages.Volume });
+			// ranges counted in ticks, as below
+			Assert.Equal(new[] { 1d, 1, 500 }, new[] { averages.SessionRange, averages.IBRange, averages.Volume });
 		}
 
 		[Fact]
@@ -184,6 +201,10 @@ namespace Tests
 
 			SessionAverages averages = CalculateAverages(profiles, 5, 2);
 			// ranges counted in ticks: (2 + 4) / 2
+			Assert.Equal(new[] { 3d, 0.75, 40 }, new[] { averages.SessionRange, averages.IBRange, averages.Volume });
+
+			// the profile just before counts too
+			averages = CalculateAverages(profiles, 4, 2);
 			Assert.Equal(new[] { 3d, 0.75, 40 }, new[] { averages.SessionRange, averages.IBRange, averages.Volume });
 		}
 	}

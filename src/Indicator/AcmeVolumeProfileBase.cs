@@ -250,7 +250,7 @@ namespace NinjaTrader.Indicator
 			internal void AddBar(DateTime time, double open, double hi, double lo, double close, double volume)
 			{
 				double tickIncr = instrument.TickSize;
-				int maxTicks = (int)((hi - lo) / tickIncr);
+				int maxTicks = (int)Math.Round((hi - lo) / tickIncr);
 				double prc = lo;
 				int prcVol = (int)(volume / (maxTicks + 1));
 				while (prc <= hi)
@@ -274,7 +274,7 @@ namespace NinjaTrader.Indicator
 				double tickIncr = instrument.TickSize;
 				double targetVol = TotalVolume * ValueAreaWidth;
 				long curVol = VPOC.Volume;
-				var levelCount = Levels.Count;
+				var levelCount = (int)Math.Round((High - Low) / tickIncr) + 1;
 
 				AVLevel avHigh = null;
 				AVLevel avLow = null;
@@ -1131,14 +1131,14 @@ namespace NinjaTrader.Indicator
 		{
 			// get averages
 			if (index < 2)
-				return new SessionAverages(profiles[0].High - profiles[0].Low,
+				return new SessionAverages(profiles[0].Levels.Count - 1,
 					profiles[0].IBHigh - profiles[0].IBLow,
 					profiles[0].TotalVolume);
 			
 			double range = 0, ibRange = 0, volume = 0;
 			int count = 0;
 			AVProfile prof = null;
-			int i = index - 1; 
+			int i = index; 
 			while (i-- > 0)
 			{
 				// have we counted enough profiles?
