@@ -580,7 +580,7 @@ namespace NinjaTrader.Indicator
 				try
 				{
                     float prevPow = 0f;
-                    float prevXAreaWidth = 0f;
+                    float prevXAreaLeft = 0f;
                     float prevLevelY = 0f;
                     float prevXFillWidth = 0f;
                     AVLevel prevAVLevel = null;
@@ -598,9 +598,9 @@ namespace NinjaTrader.Indicator
                         double price = level.Price;
 
 						float pow = 0f;
-						float xAreaWidth = 0f;
+						float xAreaLeft = 0f;
 						float xFillWidth = 0f;
-						GetXValues(profile, level, out xAreaWidth, out xFillWidth, out pow, startX, endX, maxWidth);
+						GetXValues(profile, level, out xAreaLeft, out xFillWidth, out pow, startX, endX, maxWidth);
 
 						float levelY = 0f;
 						float levelTopY = 0f;
@@ -615,9 +615,9 @@ namespace NinjaTrader.Indicator
 									&& price > profile.VALow ? vaColor : barColor;
 
 								float physicalX = this.direction == AVPDirection.Left ? endX : startX;
-								float physicalFillX = this.direction == AVPDirection.Left ? xAreaWidth : (startX + xFillWidth);
-								float physicalAreaY = this.direction == AVPDirection.Left ? prevXAreaWidth : startX + prevXFillWidth;												
-								float physicalPrevLevelY = 0f;
+								float physicalFillX = this.direction == AVPDirection.Left ? xAreaLeft : (startX + xFillWidth);
+								float physicalPrevFillX = this.direction == AVPDirection.Left ? prevXAreaLeft : startX + prevXFillWidth;												
+								float fillPow = 0f;
 								PointF[] points = null;
 								
 								if (prevAVLevel != null)
@@ -626,10 +626,10 @@ namespace NinjaTrader.Indicator
                                         new PointF(physicalX,
                                             price < profile.High ? levelY : levelTopY),
                                         new PointF(physicalFillX, levelY), 
-                                        new PointF(physicalAreaY, prevLevelY),
+                                        new PointF(physicalPrevFillX, prevLevelY),
                                         new PointF(physicalX, prevLevelY)
                                     };
-									physicalPrevLevelY = (pow + prevPow) / 2f; 
+									fillPow = (pow + prevPow) / 2f; 
 								}
 								else
 								{
@@ -638,9 +638,9 @@ namespace NinjaTrader.Indicator
 										new PointF(physicalFillX, levelY), 
                                         new PointF(physicalX, levelTopY + levelHeight),
                                         new PointF(physicalX, levelTopY + levelHeight)};
-									physicalPrevLevelY = pow;
+									fillPow = pow;
 								}
-								solidBrush.Color = AcmeColor.Create(minOpacity + (opacityRange * physicalPrevLevelY), solidColor);
+								solidBrush.Color = AcmeColor.Create(minOpacity + (opacityRange * fillPow), solidColor);
 								graphics.FillPolygon(solidBrush, points, FillMode.Winding);
 
 								// overlay the VPOC
@@ -649,15 +649,15 @@ namespace NinjaTrader.Indicator
 									solidBrush.Color = AcmeColor.Create(maxOpacity, vpocColor);
 
 									double priorPrice = prevAVLevel != null ? prevAVLevel.Price : level.Price;
-									float fp_yPrice = chart.GetYByValue(i, priorPrice + tickSize / 3d);
+									float vpocTopY = chart.GetYByValue(i, priorPrice + tickSize / 3d);
 
-									float precisionWidth = (physicalFillX - physicalAreaY) / 3f;
-                                    float precisionX = physicalAreaY + precisionWidth;
+									float precisionWidth = (physicalFillX - physicalPrevFillX) / 3f;
+                                    float precisionX = physicalPrevFillX + precisionWidth;
 
 									points = new PointF[4] {
-										new PointF(physicalX, price < profile.High ? fp_yPrice : levelTopY),
-										new PointF(precisionX, fp_yPrice),
-										new PointF(physicalAreaY, prevLevelY),
+										new PointF(physicalX, price < profile.High ? vpocTopY : levelTopY),
+										new PointF(precisionX, vpocTopY),
+										new PointF(physicalPrevFillX, prevLevelY),
 										new PointF(physicalX, prevLevelY)
 									};
 
@@ -668,16 +668,16 @@ namespace NinjaTrader.Indicator
 									solidBrush.Color = AcmeColor.Create(maxOpacity, vpocColor);
 
                                     double nextPrice = level != null ? level.Price : level.Price;
-									float ts_yPrice = chart.GetYByValue(i, nextPrice - tickSize / 3d);
+									float vpocBottomY = chart.GetYByValue(i, nextPrice - tickSize / 3d);
 
-									float precisionWidth = (physicalAreaY - physicalFillX) / 3f;
+									float precisionWidth = (physicalPrevFillX - physicalFillX) / 3f;
 									float precisionX = physicalFillX + precisionWidth;
 
 									points = new PointF[4] {
 										new PointF(physicalX, price < profile.High ? levelY : levelTopY),
 										new PointF(physicalFillX, levelY),
-										new PointF(precisionX, ts_yPrice),
-										new PointF(physicalX, ts_yPrice)
+										new PointF(precisionX, vpocBottomY),
+										new PointF(physicalX, vpocBottomY)
 									};
 
 									graphics.FillPolygon(solidBrush, points, FillMode.Winding);								
@@ -686,8 +686,8 @@ namespace NinjaTrader.Indicator
 							else if (this.fillStyle == AVPFillStyle.Hollow)
 							{
 								float physicalX = this.direction == AVPDirection.Left ? endX : startX;
-								float physicalFillX = this.direction == AVPDirection.Left ? xAreaWidth : (startX + xFillWidth);
-								float physicalAreaY = this.direction == AVPDirection.Left ? prevXAreaWidth : startX + prevXFillWidth;
+								float physicalFillX = this.direction == AVPDirection.Left ? xAreaLeft : (startX + xFillWidth);
+								float physicalPrevFillX = this.direction == AVPDirection.Left ? prevXAreaLeft : startX + prevXFillWidth;
 								
 								// intercept for profile outlines
 								if (prevAVLevel != null)
@@ -716,16 +716,16 @@ namespace NinjaTrader.Indicator
 									solidBrush.Color = AcmeColor.Create(maxOpacity, vpocColor);
 
 									double priorPrice = prevAVLevel != null ? prevAVLevel.Price : level.Price;
-									float fpY = chart.GetYByValue(i, priorPrice + tickSize / 3d);
+									float vpocTopY = chart.GetYByValue(i, priorPrice + tickSize / 3d);
 
-									float precisionWidth = (physicalFillX - physicalAreaY) / 3f;
-									float precisionX = physicalAreaY + precisionWidth;
+									float precisionWidth = (physicalFillX - physicalPrevFillX) / 3f;
+									float precisionX = physicalPrevFillX + precisionWidth;
 
 									PointF[] points = null;
 									points = new PointF[4] {
-										new PointF(physicalX, price < profile.High ? fpY : levelTopY),
-										new PointF(precisionX, fpY),
-										new PointF(physicalAreaY, prevLevelY),
+										new PointF(physicalX, price < profile.High ? vpocTopY : levelTopY),
+										new PointF(precisionX, vpocTopY),
+										new PointF(physicalPrevFillX, prevLevelY),
 										new PointF(physicalX, prevLevelY)
 									};
 									graphics.FillPolygon(solidBrush, points, FillMode.Winding);
@@ -735,17 +735,17 @@ namespace NinjaTrader.Indicator
 									solidBrush.Color = AcmeColor.Create(maxOpacity, vpocColor);
 
                                     double nextPrice = level != null ? level.Price : level.Price;
-									float tsY = chart.GetYByValue(i, nextPrice - tickSize / 3d);
+									float vpocBottomY = chart.GetYByValue(i, nextPrice - tickSize / 3d);
 
-									float precisionWidth = (physicalAreaY - physicalFillX) / 3f;
+									float precisionWidth = (physicalPrevFillX - physicalFillX) / 3f;
 									float precisionX = physicalFillX + precisionWidth;
 
 									PointF[] points = null;
 									points = new PointF[4] {
 										new PointF(physicalX, price < profile.High ? levelY : levelTopY),
 										new PointF(physicalFillX, levelY),
-										new PointF(precisionX, tsY),
-										new PointF(physicalX, tsY)
+										new PointF(precisionX, vpocBottomY),
+										new PointF(physicalX, vpocBottomY)
 									};
 									graphics.FillPolygon(solidBrush, points, FillMode.Winding);
 								}
@@ -771,7 +771,7 @@ namespace NinjaTrader.Indicator
 									solidColor = vpocColor;
 
 								solidBrush.Color = AcmeColor.Create(minOpacity + (opacityRange * pow), solidColor);
-								graphics.FillRectangle(solidBrush, xAreaWidth, levelTopY, xFillWidth, levelHeight);
+								graphics.FillRectangle(solidBrush, xAreaLeft, levelTopY, xFillWidth, levelHeight);
 							}
 							else if (this.fillStyle == AVPFillStyle.Hollow)
 							{
@@ -787,9 +787,9 @@ namespace NinjaTrader.Indicator
 
 								// start at origin
 								if (this.direction == AVPDirection.Right)
-									graphics.DrawLine(solidPen, xAreaWidth + xFillWidth, levelTopY, xAreaWidth + xFillWidth, levelTopY + levelHeight);
+									graphics.DrawLine(solidPen, xAreaLeft + xFillWidth, levelTopY, xAreaLeft + xFillWidth, levelTopY + levelHeight);
 								else if (this.direction == AVPDirection.Left)
-									graphics.DrawLine(solidPen, xAreaWidth, levelTopY, xAreaWidth, levelTopY + levelHeight);
+									graphics.DrawLine(solidPen, xAreaLeft, levelTopY, xAreaLeft, levelTopY + levelHeight);
 
 								// move up the level
 								float offset = levelTopY + levelHeight;
@@ -801,33 +801,33 @@ namespace NinjaTrader.Indicator
 
 									// attach fill 1/2 way
 									if (this.direction == AVPDirection.Right)
-										graphics.DrawLine(solidPen, xAreaWidth + xFillWidth, offset, prevXAreaWidth + prevXFillWidth, offset);
+										graphics.DrawLine(solidPen, xAreaLeft + xFillWidth, offset, prevXAreaLeft + prevXFillWidth, offset);
 									else if (this.direction == AVPDirection.Left)
-										graphics.DrawLine(solidPen, xAreaWidth, offset, prevXAreaWidth, offset);
+										graphics.DrawLine(solidPen, xAreaLeft, offset, prevXAreaLeft, offset);
 
 									if (price == profile.High)
 									{
 										// if this is high of the day, join left to tip of triangle
 										if (this.direction == AVPDirection.Right)
-											graphics.DrawLine(solidPen, startX, levelTopY, xAreaWidth + xFillWidth, levelTopY);
+											graphics.DrawLine(solidPen, startX, levelTopY, xAreaLeft + xFillWidth, levelTopY);
 										else if (this.direction == AVPDirection.Left)
-											graphics.DrawLine(solidPen, xAreaWidth, levelTopY, endX, levelTopY);
+											graphics.DrawLine(solidPen, xAreaLeft, levelTopY, endX, levelTopY);
 									}
 								}
 								else if (prevAVLevel == null)
 								{
 									// start the line from the origin
 									if (this.direction == AVPDirection.Right)
-										graphics.DrawLine(solidPen, startX, offset, xAreaWidth + xFillWidth, offset);
+										graphics.DrawLine(solidPen, startX, offset, xAreaLeft + xFillWidth, offset);
 									else if (this.direction == AVPDirection.Left)
-										graphics.DrawLine(solidPen, xAreaWidth, offset, endX, offset);
+										graphics.DrawLine(solidPen, xAreaLeft, offset, endX, offset);
 								}
 
 								// overlay the VPOC
 								if (level == profile.VPOC)
 								{
 									solidBrush.Color = classicColor;
-									graphics.FillRectangle(solidBrush, xAreaWidth, levelTopY, xFillWidth, levelHeight);
+									graphics.FillRectangle(solidBrush, xAreaLeft, levelTopY, xFillWidth, levelHeight);
 								}
 							}
 						}
@@ -843,7 +843,7 @@ namespace NinjaTrader.Indicator
 							levelArgs.Profile = profile;
 							levelArgs.Level = level;
 							levelArgs.Price = price;
-							levelArgs.X = xAreaWidth;
+							levelArgs.X = xAreaLeft;
 							levelArgs.Y = levelY;
 							levelArgs.TopY = levelTopY;
 							levelArgs.StartX = startX;
@@ -854,7 +854,7 @@ namespace NinjaTrader.Indicator
 							RenderLevel(levelArgs);
 						}
 						prevAVLevel = level;
-						prevXAreaWidth = xAreaWidth;
+						prevXAreaLeft = xAreaLeft;
 						prevLevelY = levelY;
 						prevXFillWidth = xFillWidth;
 						prevPow = pow;
@@ -916,19 +916,19 @@ namespace NinjaTrader.Indicator
 				}
 			}
 
-			private void GetXValues(AVProfile profile, AVLevel level, out float xAreaWidth, out float xFillWidth, out float pow,
+			private void GetXValues(AVProfile profile, AVLevel level, out float xAreaLeft, out float xFillWidth, out float pow,
 				float startX, float endX, float maxWidth)
 			{
 				pow = level.Volume / (float)profile.VPOC.Volume;
 				xFillWidth = pow * maxWidth;
-				xAreaWidth = this.direction == AVPDirection.Left ? endX - xFillWidth : startX;
+				xAreaLeft = this.direction == AVPDirection.Left ? endX - xFillWidth : startX;
 			}
 
-			private void GetYValues(AcmeVolumeProfileBase i, ChartControl chart, double price, out float fpYPrice, out float fpYTickerHeight, out float tickerHeight)
+			private void GetYValues(AcmeVolumeProfileBase i, ChartControl chart, double price, out float levelY, out float levelTopY, out float levelHeight)
 			{
-				fpYPrice = chart.GetYByValue(i, price);
-				fpYTickerHeight = chart.GetYByValue(i, price + tickSize / 2d);
-				tickerHeight = chart.GetYByValue(i, price - tickSize / 2d) - fpYTickerHeight;
+				levelY = chart.GetYByValue(i, price);
+				levelTopY = chart.GetYByValue(i, price + tickSize / 2d);
+				levelHeight = chart.GetYByValue(i, price - tickSize / 2d) - levelTopY;
 			}
 
 			#endregion
