@@ -19,22 +19,22 @@ namespace NinjaTrader.Indicator {
 			int halfPixPerBar = cc.BarSpace / 2;
 
 			int xOfRealBar = cc.GetXByBarIdx(b, cc.FirstBarPainted);
-			float arbitraryXUpperBound = xOfRealBar + halfPixPerBar;
+			float firstBarXUpper = xOfRealBar + halfPixPerBar;
 
-			if (x <= arbitraryXUpperBound) {
+			if (x <= firstBarXUpper) {
 				bar = cc.FirstBarPainted;
 				snapTo = xOfRealBar;
 				return false;
 			}
 
-			float c1Lower = 0f, c1Upper = 0f;
+			float barXLower = 0f, barXUpper = 0f;
 			int barPaintStart = cc.FirstBarPainted + 1, lbAbsolute = Math.Min(b.CurrentBar+offset, cc.LastBarPainted);
 			int derivedBar;
 			for (derivedBar = barPaintStart; derivedBar <= lbAbsolute; derivedBar++) {
 				xOfRealBar = cc.GetXByBarIdx(b, derivedBar);
-				c1Lower = xOfRealBar - halfPixPerBar;
-				c1Upper = xOfRealBar + halfPixPerBar;
-				if (x >= c1Lower && x <= c1Upper) {
+				barXLower = xOfRealBar - halfPixPerBar;
+				barXUpper = xOfRealBar + halfPixPerBar;
+				if (x >= barXLower && x <= barXUpper) {
 					bar = derivedBar;
 					snapTo = xOfRealBar;
 					return true;
