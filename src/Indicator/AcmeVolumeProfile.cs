@@ -24,7 +24,7 @@ namespace NinjaTrader.Indicator {
 	public sealed class AcmeVolumeProfile : AcmeVolumeProfileBase	{
 	
 		#region variable declaration...
-		private string fieldSeparator = ",";
+		private string fieldSeparator = AcmeUtils.FIELD_DELIMITER;
 		private string exportFile;
 		private string exportFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + 
 			Path.DirectorySeparatorChar.ToString() + "AcmeVolumeProfile\\";
@@ -257,9 +257,9 @@ namespace NinjaTrader.Indicator {
 
 						AVProfile rthProfile = new AVProfile(bar, rthBegin, nextRTHEnd, 
 							Double.Epsilon, String.Empty, tickDecimals, vaWidth, null);
-						AVProfile fp = FindLastRTH();
+						AVProfile lastRTH = FindLastRTH();
 						rthProfile.Initialize(Instrument.MasterInstrument, true, ibDuration, Open[0], 
-							fp != null && fp.IsRTH ? fp.Last : double.Epsilon, current.ETHHigh, current.ETHLow);
+							lastRTH != null && lastRTH.IsRTH ? lastRTH.Last : double.Epsilon, current.ETHHigh, current.ETHLow);
 						profiles.Add(rthProfile);
 						
 						if (showValueArea && Historical && current != null) {
@@ -567,7 +567,7 @@ namespace NinjaTrader.Indicator {
 			
 			if (summaryStyle == AVPSummaryStyle.Short || !profile.IsRTH) {
 				labelShort			= String.Format("∑ {0}K\n↕{1:##0.00##}pts", 
-					(long)profile.TotalVolume / 1000, profile.High - profile.Low);
+					profile.TotalVolume / 1000, profile.High - profile.Low);
 				graphics.DrawString(labelShort, breakdownFont, summaryBrush, x, GetSummaryYPosition(profile.Low, 2), sf);
 				
 				if (profileTerm != ProfileTerm.Session) {
@@ -594,7 +594,6 @@ namespace NinjaTrader.Indicator {
 									Instrument.MasterInstrument.Round2TickSize(averages.IBRange), 
 									(profile.IBHigh - profile.IBLow) / averages.IBRange * 100);
 				}
-				SizeF size	= graphics.MeasureString(labelLong, labelFont);
 				graphics.DrawString(labelLong, breakdownFont, summaryBrush, x, GetSummaryYPosition(profile.Low, 4), sf);
 				
 				// label term profiles according to start/end date...

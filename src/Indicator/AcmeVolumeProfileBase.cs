@@ -333,7 +333,7 @@ namespace NinjaTrader.Indicator
 					else if (avHigh == null && avLow == null)
 					{
 						// we've expanded the roof and the floor of the VA
-						if ((VAHigh < High || VALow > Low))
+						if (VAHigh < High || VALow > Low)
 						{
 							if (VAHigh < High)
 							{
@@ -467,7 +467,7 @@ namespace NinjaTrader.Indicator
 
 		#endregion
 		
-		#region AvpLevelRenderEventArgs
+		#region AVPLevelRenderEventArgs
 
 		protected sealed class AVPLevelRenderEventArgs
 		{
@@ -667,8 +667,7 @@ namespace NinjaTrader.Indicator
 								{
 									solidBrush.Color = AcmeColor.Create(maxOpacity, vpocColor);
 
-                                    double nextPrice = level != null ? level.Price : level.Price;
-									float vpocBottomY = chart.GetYByValue(i, nextPrice - tickSize / 3d);
+									float vpocBottomY = chart.GetYByValue(i, price - tickSize / 3d);
 
 									float precisionWidth = (physicalPrevFillX - physicalFillX) / 3f;
 									float precisionX = physicalFillX + precisionWidth;
@@ -721,8 +720,7 @@ namespace NinjaTrader.Indicator
 									float precisionWidth = (physicalFillX - physicalPrevFillX) / 3f;
 									float precisionX = physicalPrevFillX + precisionWidth;
 
-									PointF[] points = null;
-									points = new PointF[4] {
+									PointF[] points = new PointF[4] {
 										new PointF(physicalX, price < profile.High ? vpocTopY : levelTopY),
 										new PointF(precisionX, vpocTopY),
 										new PointF(physicalPrevFillX, prevLevelY),
@@ -734,14 +732,12 @@ namespace NinjaTrader.Indicator
 								{
 									solidBrush.Color = AcmeColor.Create(maxOpacity, vpocColor);
 
-                                    double nextPrice = level != null ? level.Price : level.Price;
-									float vpocBottomY = chart.GetYByValue(i, nextPrice - tickSize / 3d);
+									float vpocBottomY = chart.GetYByValue(i, price - tickSize / 3d);
 
 									float precisionWidth = (physicalPrevFillX - physicalFillX) / 3f;
 									float precisionX = physicalFillX + precisionWidth;
 
-									PointF[] points = null;
-									points = new PointF[4] {
+									PointF[] points = new PointF[4] {
 										new PointF(physicalX, price < profile.High ? levelY : levelTopY),
 										new PointF(physicalFillX, levelY),
 										new PointF(precisionX, vpocBottomY),
@@ -870,7 +866,7 @@ namespace NinjaTrader.Indicator
 							{
 								Color penColor = AcmeColor.Create(maxOpacity, barColor);
 
-								this.solidPen.Color = AcmeColor.Create(maxOpacity, barColor);
+								this.solidPen.Color = penColor;
 								graphics.DrawCurve(solidPen, points, 0.013f);
 
 								// overlay the VA outline
@@ -1160,25 +1156,24 @@ namespace NinjaTrader.Indicator
 				}
 			}
 
-			SessionAverages avg = new SessionAverages(range / count, ibRange / count, volume / count);
-			return avg;
+			return new SessionAverages(range / count, ibRange / count, volume / count);
 		}
 
 		#region Level Drawing
 
 		protected void DrawProfileLevelSpecial(Graphics g, double price, Color color, string label, float sx, float ex, bool isCurrent)
 		{
-			DrawProfileLevel(g, price, color, label, sx, ex, 0f, (float)ChartControl.GetYByValue(this, price), isCurrent, true, true);
+			DrawProfileLevel(g, price, color, label, sx, ex, 0f, ChartControl.GetYByValue(this, price), isCurrent, true, true);
 		}
 
 		protected void DrawProfileLevel(Graphics g, double price, Color color, string label, float sx, float ex, bool isCurrent)
 		{
-			DrawProfileLevel(g, price, color, label, sx, ex, 0f, (float)ChartControl.GetYByValue(this, price), isCurrent, true, false);
+			DrawProfileLevel(g, price, color, label, sx, ex, 0f, ChartControl.GetYByValue(this, price), isCurrent, true, false);
 		}
 		
 		protected void DrawProfileLevel(Graphics g, double price, Color color, string label, float sx, float ex, bool isCurrent, bool withLine)
 		{
-			DrawProfileLevel(g, price, color, label, sx, ex, 0f, (float)ChartControl.GetYByValue(this, price), isCurrent, withLine, false);
+			DrawProfileLevel(g, price, color, label, sx, ex, 0f, ChartControl.GetYByValue(this, price), isCurrent, withLine, false);
 		}
 		
 		protected void DrawProfileLevel(Graphics g, double price, Color color, string label, float sx, float ex, float width, float y, bool isCurrent)

@@ -72,7 +72,7 @@ namespace NinjaTrader.Indicator {
                 sanitized = sanitized.Replace(cinv.ToString(), " ");
                 iName = iName.Replace(cinv.ToString(), " ");
             }
-			return iName + "-" + p + "-" + sanitized + (!String.IsNullOrEmpty(sfx) ? "-"+sfx : String.Empty) + ".csv";
+			return iName + SEGMENT_DELIMITER + p + SEGMENT_DELIMITER + sanitized + (!String.IsNullOrEmpty(sfx) ? SEGMENT_DELIMITER + sfx : String.Empty) + ".csv";
 		}
     }
 }
