@@ -177,7 +177,7 @@ namespace Tests
 	public class AveragesTests : BehindTheCheck
 	{
 		[Fact]
-		public void BelowIndexTwoTheFirstProfilesOwn()
+		public void BelowIndexTwoOrWithoutAnRthProfileBeforeTheFirstProfilesOwn()
 		{
 			AVProfile first = NewProfile(true);
 			first.AddPrint(100, 102, 99, 100, 300, Start);
@@ -185,6 +185,10 @@ namespace Tests
 
 			SessionAverages averages = CalculateAverages(new List<AVProfile> { first, NewProfile(true) }, 1, 21);
 			// ranges counted in ticks, as below
+			Assert.Equal(new[] { 1d, 1, 500 }, new[] { averages.SessionRange, averages.IBRange, averages.Volume });
+
+			first.IsRTH = false;
+			averages = CalculateAverages(new List<AVProfile> { first, NewProfile(false), NewProfile(true) }, 2, 21);
 			Assert.Equal(new[] { 1d, 1, 500 }, new[] { averages.SessionRange, averages.IBRange, averages.Volume });
 		}
 

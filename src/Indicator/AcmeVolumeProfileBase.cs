@@ -534,7 +534,7 @@ namespace NinjaTrader.Indicator
 				barColor, vpocColor, vaColor, showValueArea, minOpacity, maxOpacity, tickSize)
 			{
 				this.lineWidth = lineWidth;
-				solidPen = new Pen(barColor, lineWidth);
+				solidPen.Width = lineWidth;
 				this.closeOutline = closeOutline;
 			}
 
@@ -1155,6 +1155,10 @@ namespace NinjaTrader.Indicator
 					count++;
 				}
 			}
+
+			// no RTH profile before this one: as with no history
+			if (count == 0)
+				return CalculateAverages(profiles, 0, period);
 
 			return new SessionAverages(range / count, ibRange / count, volume / count);
 		}
