@@ -31,6 +31,7 @@ namespace Tests
 		{
 			Assert.Equal(2, AcmeUtils.DecimalsForTickSize(0.25));
 			Assert.Equal(5, AcmeUtils.DecimalsForTickSize(0.03125));
+			Assert.Equal(0, AcmeUtils.DecimalsForTickSize(1));
 		}
 
 		[Fact]

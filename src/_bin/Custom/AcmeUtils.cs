@@ -1,6 +1,7 @@
 #region Using declarations
 using System;
 using System.Drawing.Drawing2D;
+using System.Globalization;
 using System.IO;
 using System.Media;
 using System.Windows.Forms;
@@ -16,7 +17,8 @@ namespace NinjaTrader.Indicator {
         public const string SEGMENT_DELIMITER = "-";
         private AcmeUtils() { }
         public static int DecimalsForTickSize(double tickSize) {
-            return tickSize.ToString(".0#######").Length - 1;
+            string tick = tickSize.ToString("0.########", CultureInfo.InvariantCulture);
+            return tick.Contains(".") ? tick.Length - tick.IndexOf('.') - 1 : 0;
         }
         public static string GetCleanFileName(string fn) {
             if (fn == null || fn.Length == 0) {
